@@ -1,0 +1,9 @@
+namespace LB_ObjectPooling
+{
+    public interface IObjectPoolable
+    {
+        void OnBeforeSpawn();
+        void OnBeforeRecycle();
+        void OnPoolCulled();
+    }
+}

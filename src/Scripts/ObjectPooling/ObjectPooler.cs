@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace LB_ObjectPooling
+{
+    public class ObjectPooler
+    {
+    }
+}
