@@ -117,7 +117,7 @@ namespace UnityEngine
                 {
                     if (_bWasActive == true)
                     {
-                        _behaviour.Send("OnDisable");
+                        _behaviour.OnActiveChanged(false);
                     }
 
                     _behaviour.Send("OnDestroy");
